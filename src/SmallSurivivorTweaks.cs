@@ -4,8 +4,6 @@ using EntityStates.Croco;
 using EntityStates.Engi.Mine;
 using EntityStates.Loader;
 using EntityStates.Treebot;
-using EntityStates.Treebot.Weapon;
-using HG;
 using MonoMod.Cil;
 using Mono.Cecil.Cil;
 using R2API;
@@ -14,17 +12,10 @@ using RoR2;
 using System;
 using BepInEx.Configuration;
 using R2API.Utils;
-using RoR2.UI;
-using RoR2.CharacterAI;
-using EntityStates.Captain.Weapon;
 using UnityEngine;
 using BepInEx.Bootstrap;
-using RoR2.Projectile;
-using RoR2.Networking;
 using UnityEngine.Networking;
 using EntityStates.Commando;
-using EntityStates.QuestVolatileBattery;
-using EntityStates.Huntress;
 
 
 namespace QuaneRex
@@ -73,9 +64,7 @@ namespace QuaneRex
             RexDrill = Config.Bind("SmallSurvivorTweaks", "RexDrill", 4.5f, "Base recharge duration of Rex's Driective Drill Ability. In vanilla this is 6s.");
             RexDisperse = Config.Bind("SmallSurvivorTweaks", "RexDisperse", 2, "Base stock of Rex's Directive Disperse ablity. In vanilla this is 1.");
             RexHarvest = Config.Bind("SmallSurvivorTweaks", "RexHarvest", 4.2f, "Damage scale of Rex's Harvest / Fruiting ability. In vanilla this is 3.3.");
-            // This uses the key "RexDispers", so Captain's healing stock is stored under that name
-            // in the config file.
-            CaptainHealing = Config.Bind("SmallSurvivorTweaks", "RexDispers", 2, "Base Stock of Captain's Healing Beacon. In Vanilla this is 1.");
+            CaptainHealing = Config.Bind("SmallSurvivorTweaks", "CaptainHealing", 2, "Base Stock of Captain's Healing Beacon. In Vanilla this is 1.");
 
 
 
