@@ -104,7 +104,8 @@ namespace EntityStates.Engi.Mine
         // Runs Explode, edited where an IL hook is added.
         public void OnEnter() => IL.EntityStates.Engi.Mine.Detonate.Call(this);
 
-        // The blast as the game sets it up; only its damage is recorded.
+        // The blast as the game sets it up; only its damage is recorded. Its locals put the damage
+        // in local 4, where the plugin's IL hook looks for it (in the Debug build).
         public void Explode()
         {
             CharacterBody attacker = characterBody;
