@@ -170,13 +170,9 @@ namespace QuaneRex
         {
             On.EntityStates.Croco.ChainableLeap.DoImpactAuthority += (orig, self) =>
             {
-                // DoImpactAuthority runs on the authority client, so the buff is applied only when
-                // that client is also the server, for example the host.
+                // This runs on the authority client, which sends the buff to the server.
                 orig(self);
-                if (NetworkServer.active)
-                {
-                    self.characterBody.AddTimedBuff(RoR2Content.Buffs.HiddenInvincibility, AcridFrenzy.Value);
-                }
+                self.characterBody.AddTimedBuffAuthority(RoR2Content.Buffs.HiddenInvincibility.buffIndex, AcridFrenzy.Value);
             };
         }
 

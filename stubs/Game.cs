@@ -12,24 +12,30 @@ namespace RoR2
         public static string GetString(string token) => strings.TryGetValue(token, out string text) ? text : token;
     }
 
+    public enum BuffIndex { HiddenInvincibility }
+
     public class BuffDef : UnityEngine.Object
     {
+        public BuffIndex buffIndex;
     }
 
     public static class RoR2Content
     {
         public static class Buffs
         {
-            public static BuffDef HiddenInvincibility = new BuffDef { name = "HiddenInvincibility" };
+            public static BuffDef HiddenInvincibility = new BuffDef { buffIndex = BuffIndex.HiddenInvincibility };
         }
     }
 
     public class CharacterBody
     {
         public float damage;
-        public readonly List<KeyValuePair<BuffDef, float>> timedBuffs = new List<KeyValuePair<BuffDef, float>>();
+        public readonly List<KeyValuePair<BuffIndex, float>> timedBuffs = new List<KeyValuePair<BuffIndex, float>>();
 
-        public void AddTimedBuff(BuffDef buffDef, float duration) => timedBuffs.Add(new KeyValuePair<BuffDef, float>(buffDef, duration));
+        public void AddTimedBuff(BuffDef buffDef, float duration) => AddTimedBuffAuthority(buffDef.buffIndex, duration);
+
+        // A client sends this to the server, here the same process.
+        public void AddTimedBuffAuthority(BuffIndex buffType, float duration) => timedBuffs.Add(new KeyValuePair<BuffIndex, float>(buffType, duration));
     }
 }
 

@@ -64,7 +64,7 @@ namespace Host
         private static string Buffs<T>(T state, Action<T> run) where T : EntityState
         {
             run(state);
-            return string.Join(", ", state.characterBody.timedBuffs.Select(buff => buff.Key.name + " for " + buff.Value + " s").DefaultIfEmpty("none"));
+            return string.Join(", ", state.characterBody.timedBuffs.Select(buff => buff.Key + " for " + buff.Value + " s").DefaultIfEmpty("none"));
         }
 
         private static void Print(string name, object value) => Console.WriteLine(name + ": " + value);

@@ -6,8 +6,6 @@ namespace UnityEngine
 {
     public class Object
     {
-        public string name;
-
         public static implicit operator bool(Object obj) => !ReferenceEquals(obj, null);
     }
 

@@ -64,7 +64,7 @@ namespace Tests
         public void AcridLeapLandingGivesInvincibility() => Assert.Contains("leap landing buffs as server: HiddenInvincibility for 2 s\n", Edited);
 
         [Fact]
-        public void ClientGetsNoInvincibility() => Assert.Contains("roll buffs as client: none\nleap landing buffs as client: none\n", Defaults);
+        public void ClientLeapLandingGivesInvincibility() => Assert.Contains("roll buffs as client: none\nleap landing buffs as client: HiddenInvincibility for 0.5 s\n", Defaults);
 
         [Fact]
         public void LoaderPylonTakesItsScale() => Assert.Contains("pylon damageCoefficient: 0.5\n", Edited);
