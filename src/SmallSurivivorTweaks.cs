@@ -89,10 +89,10 @@ namespace QuaneRex
 
             // The mine description scales the base 300% and 900% by the multiplier, for example
             // 1.5 gives 450% and 1350%.
-            float steakMine = EngiMine.Value * 300f;
-            float steakMineArmed = EngiMine.Value * 900f;
+            float mine = EngiMine.Value * 300f;
+            float mineArmed = EngiMine.Value * 900f;
             float pylon = LoaderPylon.Value * 100f;
-            float dhargRex = RexHarvest.Value * 100f;
+            float harvest = RexHarvest.Value * 100f;
 
 
             if (HuntressAgile.Value)
@@ -102,12 +102,12 @@ namespace QuaneRex
             }
             
             LanguageAPI.Add("COMMANDO_UTILITY_DESCRIPTION", string.Format("<style=cIsUtility>Roll</style> a short distance while being <style=cIsHealing>invincible</style> for {0} seconds", CommandoInvic.Value));
-            LanguageAPI.Add("ENGI_SECONDARY_DESCRIPTION", string.Format("Place a two-stage mine that deals <style=cIsDamage>{0}% damage</style>, or <style=cIsDamage>{1}% damage</style> if fully armed. Can place up to 4.", steakMine, steakMineArmed));
+            LanguageAPI.Add("ENGI_SECONDARY_DESCRIPTION", string.Format("Place a two-stage mine that deals <style=cIsDamage>{0}% damage</style>, or <style=cIsDamage>{1}% damage</style> if fully armed. Can place up to 4.", mine, mineArmed));
             LanguageAPI.Add("LOADER_SPECIAL_DESCRIPTION", string.Format("Throw a floating pylon that <style=cIsDamage>zaps</style> up to <style=cIsDamage>6</style> nearby enemies for <style=cIsDamage>{0}% damage</style>. Can be <style=cIsUtility>grappled</style>.", pylon));
             // The leap text is replaced only while invincibility is on, so a value of 0 keeps the
             // base game wording.
             if (AcridFrenzy.Value > 0) { LanguageAPI.Add("CROCO_UTILITY_ALT1_DESCRIPTION", string.Format("<style=cIsDamage>Stunning</style> and <style=cIsHealing>Invincible</style> when landing. Leap in the air, dealing <style=cIsDamage>550% damage</style>. <style=cIsUtility>Reduce</style> the cooldown by <style=cIsUtility>2s</style> for every enemy hit.")); }
-            LanguageAPI.Add("TREEBOT_SPECIAL_ALT1_DESCRIPTION", string.Format("Fire a bolt that deals <style=cIsDamage>{0}% damage</style> and <style=cIsDamage>injects</style> an enemy. On death, drop multiple <style=cIsHealing>healing fruits</style> that heal for <style=cIsHealing>25% HP</style>.", dhargRex));
+            LanguageAPI.Add("TREEBOT_SPECIAL_ALT1_DESCRIPTION", string.Format("Fire a bolt that deals <style=cIsDamage>{0}% damage</style> and <style=cIsDamage>injects</style> an enemy. On death, drop multiple <style=cIsHealing>healing fruits</style> that heal for <style=cIsHealing>25% HP</style>.", harvest));
             // The stock is added to the text only when it exceeds 1, because a stock of 1 keeps
             // the base game wording.
             if (CaptainHealing.Value > 1) { LanguageAPI.Add("CAPTAIN_SUPPLY_HEAL_DESCRIPTION", string.Format("<style=cIsHealing>Heal</style> all nearby allies for <style=cIsHealing>10%</style></style> of their <style=cIsHealing>maximum health</style> every second. Base stock of <style=cIsUtility>{0}</style>.", CaptainHealing.Value)); }
