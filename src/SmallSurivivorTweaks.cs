@@ -71,7 +71,7 @@ namespace QuaneRex
 
 
             // Functions
-            On.RoR2.Skills.SkillCatalog.Init += HuntressChange;
+            On.RoR2.Skills.SkillCatalog.Init += SkillChange;
             // Descriptions are built once from the config values at load time, so later config
             // edits are not reflected until a restart.
             TextChange();
@@ -176,7 +176,7 @@ namespace QuaneRex
             };
         }
 
-        public void HuntressChange(On.RoR2.Skills.SkillCatalog.orig_Init orig)
+        public void SkillChange(On.RoR2.Skills.SkillCatalog.orig_Init orig)
         {
             // orig runs first so the catalog is loaded before SkillDefs are edited. Edits change
             // the shared asset, so they apply to every body using that SkillDef. Each load is
